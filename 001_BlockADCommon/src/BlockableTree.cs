@@ -1,4 +1,6 @@
 using System.Collections;
+using System.IO;
+using System.Text;
 
 namespace BlockADCommon
 {
@@ -74,6 +76,21 @@ namespace BlockADCommon
 
 		public BlockADCommand()
 		{
+		}
+
+		/// <summary>
+		/// Writes one request: a header of three little-endian ints (size of header plus data, command,
+		/// window handle), then sRequestData as ASCII, and flushes.
+		/// </summary>
+		public static void SendCommand( Stream s, BlockADCommandRequest req )
+		{
+			byte[] abyData = Encoding.ASCII.GetBytes( req.sRequestData == null ? "" : req.sRequestData );
+			BinaryWriter bw = new BinaryWriter( s );
+			bw.Write( REQUEST_HEADER_SIZE + abyData.Length );
+			bw.Write( req.iCommand );
+			bw.Write( req.hwndData );
+			bw.Write( abyData );
+			bw.Flush();
 		}
 
 	}

@@ -83,7 +83,7 @@ namespace InstallerSupport
 				BlockADCommandRequest req = new BlockADCommandRequest(); 			
 				NetworkStream nswrite = tcpc.GetStream();
 	
-				req.iCommand = (int) BlockADCommonConstants.BlockADCommands.RemoteTerm;
+				req.iCommand = (int) BlockADCommandType.bacShutdown;
 				BlockADCommand.SendCommand(nswrite, req);
 			
 				// Only the first process named BlockAD is waited on and killed. Any other copies
