@@ -90,10 +90,12 @@ namespace InstallerSupport
 				// are left running.
 				Process p = pBlockAD[0];
 
-				// The tool gets four seconds to exit after the terminate request before it is
-				// forcibly ended. The message box blocks until dismissed, so Kill runs only after
-				// the user clicks OK.
-				if (!p.WaitForExit(4000))
+				// The tool gets four seconds (40 polls of 100 ms) to exit after the terminate request
+				// before it is forcibly ended. The message box blocks until dismissed, so Kill runs
+				// only after the user clicks OK.
+				for (int i = 0; i < 40 && !p.HasExited; i++)
+					System.Threading.Thread.Sleep(100);
+				if (!p.HasExited)
 				{
 					MessageBox.Show("BlockAD did not shutdown.", "BlockAD Uninstall", 
 						MessageBoxButtons.OK, MessageBoxIcon.Error);
