@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Configuration.Install;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Reflection;
@@ -38,6 +39,19 @@ namespace BlockADTests
 				Thread.Sleep( 100 );
 
 			hi.RaiseBeforeUninstall();
+
+			Assert.True( p.HasExited );
+		}
+
+		[Fact]
+		public void UninstallEndsABlockADThatDoesNotListen()
+		{
+			// -- a process named BlockAD that never opens the command port
+			string sCopy = Path.Combine( Path.GetTempPath(), "BlockAD" );
+			File.Copy( "/bin/sleep", sCopy, true );
+			Process p = Process.Start( sCopy, "2" );
+
+			new HostedInstaller().RaiseBeforeUninstall();
 
 			Assert.True( p.HasExited );
 		}

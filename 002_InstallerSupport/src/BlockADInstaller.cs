@@ -77,14 +77,20 @@ namespace InstallerSupport
 			if (pBlockAD.Length != 0)
 			{
 				// Port 4466 on localhost has to match the port the running tool listens on. If
-				// nothing accepts the connection, the TcpClient constructor throws a
-				// SocketException, which escapes this handler.
-				TcpClient tcpc = new TcpClient("localhost", 4466);
-				BlockADCommandRequest req = new BlockADCommandRequest(); 			
-				NetworkStream nswrite = tcpc.GetStream();
+				// nothing accepts the connection, the wait below ends the process.
+				try
+				{
+					TcpClient tcpc = new TcpClient("localhost", 4466);
+					BlockADCommandRequest req = new BlockADCommandRequest(); 			
+					NetworkStream nswrite = tcpc.GetStream();
 	
-				req.iCommand = (int) BlockADCommandType.bacShutdown;
-				BlockADCommand.SendCommand(nswrite, req);
+					req.iCommand = (int) BlockADCommandType.bacShutdown;
+					BlockADCommand.SendCommand(nswrite, req);
+					tcpc.Close();
+				}
+				catch (SocketException)
+				{
+				}
 			
 				// Only the first process named BlockAD is waited on and killed. Any other copies
 				// are left running.
