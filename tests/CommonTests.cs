@@ -151,14 +151,11 @@ namespace BlockADTests
 			Assert.Equal( 40, bas.TotalRequests );
 			Assert.Equal( 30, bas.TotalBlockedAds );
 
-			// -- the day changed since the stats were saved, so counting goes on from zero once
-			bas.HTTPRequestMade();
-			bas.CheckDateChange();
-			Assert.Equal( 0, bas.TodaysRequests );
+			// -- the load already started the new day, so the date check keeps what was counted since
 			bas.HTTPRequestMade();
 			bas.CheckDateChange();
 			Assert.Equal( 1, bas.TodaysRequests );
-			Assert.Equal( 42, bas.TotalRequests );
+			Assert.Equal( 41, bas.TotalRequests );
 		}
 
 		[Fact]

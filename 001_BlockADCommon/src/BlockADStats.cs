@@ -27,6 +27,7 @@ namespace BlockADCommon
 			{
 				m_iTodaysBlockedAds = 0;
 				m_iTodaysRequests = 0;
+				m_dtLastSaved = DateTime.Now;
 			}
 			else
 			{
@@ -119,12 +120,15 @@ namespace BlockADCommon
 		/// </summary>
 		public void CheckDateChange()
 		{
-			if ( m_dtLastSaved.DayOfYear != DateTime.Now.DayOfYear || m_dtLastSaved.Year != DateTime.Now.Year )
+			lock( this )
 			{
-				// -- it's a new day... reset the counters
-				m_iTodaysBlockedAds = 0;
-				m_iTodaysRequests = 0;
-				m_dtLastSaved = DateTime.Now;
+				if ( m_dtLastSaved.DayOfYear != DateTime.Now.DayOfYear || m_dtLastSaved.Year != DateTime.Now.Year )
+				{
+					// -- it's a new day... reset the counters
+					m_iTodaysBlockedAds = 0;
+					m_iTodaysRequests = 0;
+					m_dtLastSaved = DateTime.Now;
+				}
 			}
 		}
 
