@@ -77,7 +77,7 @@ namespace InstallerSupport
 			if (pBlockAD.Length != 0)
 			{
 				// Port 4466 on localhost has to match the port the running tool listens on. If
-				// nothing accepts the connection, the wait below ends the process.
+				// nothing accepts the connection, the process is still waited on and killed below.
 				try
 				{
 					TcpClient tcpc = new TcpClient("localhost", 4466);
