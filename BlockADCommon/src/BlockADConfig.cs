@@ -80,7 +80,7 @@ namespace BlockADCommon
 			{
 				// A missing key throws here, so the version check above must stay in step with the
 				// keys GetObjectData writes.
-				m_alIgnoreSites = (ArrayList) si.GetValue( "cfg.Ignore", ( new ArrayList() ).GetType() );
+				m_alIgnoreSites = (ArrayList) si.GetValue( "cfg.Ignore", typeof( ArrayList ) );
 				m_iIgnoreTimeout = si.GetInt32( "cfg.IgnoreTimeout" );
 			}
 			else
